@@ -1,0 +1,10 @@
+namespace PatternsOfLight.Definitions
+{
+    enum CreditState
+    {
+        None,
+        FadingFromNothing,
+        Fading,
+        Holding
+    }
+}

@@ -1,0 +1,9 @@
+namespace PatternsOfLight.Definitions
+{
+    enum CrossfadeState
+    {
+        None,
+        FadingIn,
+        FadingOut
+    }
+}

@@ -1,0 +1,11 @@
+namespace PatternsOfLight.Definitions
+{
+    enum PauseState
+    {
+        None,
+        Pausing,
+        Paused,
+        Unpausing,
+        UnpausingToTitle
+    }
+}
