@@ -59,12 +59,17 @@ namespace Microsoft.Xna.Framework.GamerServices {
         public bool CompletedSynchronously { get { return false; } }
         public bool IsCompleted { get; set; }
         public AsyncCallback Callback;
+        public string Title;
         public int? Choice;
     }
 
     public static class Guide {
         private static bool guideOpen;
-        private static MessageBoxResult messageBox;
+
+        /// <summary>
+        /// The message box shown and not yet answered, or null.
+        /// </summary>
+        internal static MessageBoxResult messageBox;
 
         public static bool IsTrialMode { get; internal set; }
 
@@ -90,7 +95,7 @@ namespace Microsoft.Xna.Framework.GamerServices {
 
         public static IAsyncResult BeginShowMessageBox(PlayerIndex player, string title, string text, IEnumerable<string> buttons,
                                                        int focusButton, MessageBoxIcon icon, AsyncCallback callback, object state) {
-            messageBox = new MessageBoxResult { AsyncState = state, Callback = callback };
+            messageBox = new MessageBoxResult { AsyncState = state, Callback = callback, Title = title };
             if (Game.Echo) {
                 Console.WriteLine(title);
                 Console.WriteLine(text);

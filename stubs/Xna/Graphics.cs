@@ -54,6 +54,7 @@ namespace Microsoft.Xna.Framework.Graphics {
     internal class DrawnItem {
         public string Text;
         public Vector2 Position;
+        public Rectangle? Source;
         public Color Color;
 
         public bool Visible {
@@ -104,9 +105,9 @@ namespace Microsoft.Xna.Framework.Graphics {
             lastPrinted = line;
         }
 
-        internal void Record(string text, Vector2 position, Color color) {
+        internal void Record(string text, Vector2 position, Rectangle? source, Color color) {
             if (renderTarget == null && !String.IsNullOrEmpty(text)) {
-                Drawn.Add(new DrawnItem { Text = text, Position = position, Color = color });
+                Drawn.Add(new DrawnItem { Text = text, Position = position, Source = source, Color = color });
             }
         }
     }
@@ -185,30 +186,30 @@ namespace Microsoft.Xna.Framework.Graphics {
         public void End() {
         }
 
-        private void Record(Texture2D texture, Vector2 position, Color color) {
-            device.Record(texture.Name == null ? null : "[" + texture.Name + "]", position, color);
+        private void Record(Texture2D texture, Vector2 position, Rectangle? source, Color color) {
+            device.Record(texture.Name == null ? null : "[" + texture.Name + "]", position, source, color);
         }
 
         public void Draw(Texture2D texture, Vector2 position, Color color) {
-            Record(texture, position, color);
+            Record(texture, position, null, color);
         }
 
         public void Draw(Texture2D texture, Rectangle destinationRectangle, Color color) {
-            Record(texture, new Vector2(destinationRectangle.X, destinationRectangle.Y), color);
+            Record(texture, new Vector2(destinationRectangle.X, destinationRectangle.Y), null, color);
         }
 
         public void Draw(Texture2D texture, Vector2 position, Rectangle? sourceRectangle, Color color, float rotation,
                          Vector2 origin, float scale, SpriteEffects effects, float layerDepth) {
-            Record(texture, position, color);
+            Record(texture, position, sourceRectangle, color);
         }
 
         public void Draw(Texture2D texture, Rectangle destinationRectangle, Rectangle? sourceRectangle, Color color,
                          float rotation, Vector2 origin, SpriteEffects effects, float layerDepth) {
-            Record(texture, new Vector2(destinationRectangle.X, destinationRectangle.Y), color);
+            Record(texture, new Vector2(destinationRectangle.X, destinationRectangle.Y), sourceRectangle, color);
         }
 
         public void DrawString(SpriteFont spriteFont, string text, Vector2 position, Color color) {
-            device.Record(text, position, color);
+            device.Record(text, position, null, color);
         }
     }
 }

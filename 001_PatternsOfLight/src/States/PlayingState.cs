@@ -1704,6 +1704,7 @@ namespace PatternsOfLight.States
                                                               int? choice = Guide.EndShowMessageBox(result);
                                                               if (choice.HasValue && choice.Value == 1) {
                                                                   pauseState = PauseState.UnpausingToTitle;
+                                                                  pauseClock = 0f;
                                                                   logoState = LogoState.TitleFadingIn;
                                                                   logoClock = 0f;
                                                               }
