@@ -146,6 +146,9 @@ namespace Tests {
 
             game.Press("back");
             game.Press("1");
+            // The overlay fades out in step with the title fading in.
+            game.Frames(60);
+            Assert.True(game.Shows("Paused") && game.Shows("Patterns Of Light"));
             game.Until(() => game.Shows("Designed & developed by"));
             Assert.False(Play.Get<Cue>(game.State(), "music").IsPlaying);
         }
