@@ -75,10 +75,6 @@ namespace Microsoft.Xna.Framework {
             return !a.Equals(b);
         }
 
-        public override string ToString() {
-            return String.Format("{{R:{0} G:{1} B:{2} A:{3}}}", R, G, B, A);
-        }
-
         public static Color TransparentWhite { get { return new Color(Color.White, 0f); } }
         public static Color TransparentBlack { get { return new Color(Color.Black, 0f); } }
         public static Color White { get { return new Color(255, 255, 255); } }
@@ -110,10 +106,6 @@ namespace Microsoft.Xna.Framework {
 
         public static Vector2 operator +(Vector2 a, Vector2 b) {
             return new Vector2(a.X + b.X, a.Y + b.Y);
-        }
-
-        public override string ToString() {
-            return String.Format("{{X:{0} Y:{1}}}", X, Y);
         }
     }
 

@@ -16,10 +16,10 @@ namespace Microsoft.Xna.Framework.Input {
         DPadRight = 8,
         Start = 16,
         Back = 32,
-        A = 4096,
-        B = 8192,
-        X = 16384,
-        Y = 32768
+        A = 64,
+        B = 128,
+        X = 256,
+        Y = 512
     }
 
     public struct GamePadButtons {
