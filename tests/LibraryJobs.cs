@@ -73,8 +73,11 @@ namespace Tests {
             screen.Components.Add(second);
             game.Components.Add(screen);
 
+            screen.PauseForGuide();
+            screen.UnpauseAfterGuide();
             game.Tick();
             Assert.Empty(log);
+            Assert.Equal(GameStateState.Stopped, screen.State);
             Assert.Same(bridge, first.BridgeSeenAtInitialize);
             Assert.Same(processor, second.ProcessorSeenAtInitialize);
             Assert.Null(screen.GameStateMediator);

@@ -154,6 +154,7 @@ namespace PatternsOfLight.States
             private bool pausedForGuide;
             private bool pausedForController;
             private bool pausedForInactive;
+            private volatile bool titleConfirmed;
 
             private bool expertMode;
 
@@ -469,7 +470,7 @@ namespace PatternsOfLight.States
                 missTimeCost = (float)(1 + (0.05 * (Math.Pow(level, 1.06))) - Math.Max(level - 80, 0) * 0.28);
 
                 // Calculate the time award for a successful attempt.
-                captureTimeReward = (float)Math.Max((1.2 * (1 - level / CrystalSize)) * missTimeCost, 1);
+                captureTimeReward = (float)Math.Max((1.2 * (1 - level / (float)CrystalSize)) * missTimeCost, 1);
 
                 // Expert mode uses harder settings.
                 if (expertMode) {
@@ -1511,6 +1512,13 @@ namespace PatternsOfLight.States
                         pauseState = PauseState.Unpausing;
                         pauseClock = 0f;
                     }
+                    if (titleConfirmed) {
+                        titleConfirmed = false;
+                        pauseState = PauseState.UnpausingToTitle;
+                        pauseClock = 0f;
+                        logoState = LogoState.TitleFadingIn;
+                        logoClock = 0f;
+                    }
                 }
 
                 // Gameplay, including the countdown, runs only when no fade, overlay or pause is
@@ -1699,14 +1707,12 @@ namespace PatternsOfLight.States
                                                           MessageBoxIcon.Alert,
                                                           result => {
                                                               // The callback runs later on another thread once the
-                                                              // box closes. Index 1 is the "Yes" entry, and a
+                                                              // box closes, so it only records the choice for Update
+                                                              // to act on. Index 1 is the "Yes" entry, and a
                                                               // cancelled box gives no value.
                                                               int? choice = Guide.EndShowMessageBox(result);
                                                               if (choice.HasValue && choice.Value == 1) {
-                                                                  pauseState = PauseState.UnpausingToTitle;
-                                                                  pauseClock = 0f;
-                                                                  logoState = LogoState.TitleFadingIn;
-                                                                  logoClock = 0f;
+                                                                  titleConfirmed = true;
                                                               }
                                                           },
                                                           null);

@@ -253,11 +253,13 @@ namespace WasabiGameFramework.GameStates {
 
         /// <summary>
         /// The flag lets UnpauseAfterGuide resume only screens paused by this method, not ones
-        /// paused for other reasons.
+        /// stopped or paused for other reasons.
         /// </summary>
         public void PauseForGuide() {
-            this.pausedForGuide = true;
-            this.Pause(false);
+            if (this.state == GameStateState.Running) {
+                this.pausedForGuide = true;
+                this.Pause(false);
+            }
         }
 
         public void UnpauseAfterGuide() {
