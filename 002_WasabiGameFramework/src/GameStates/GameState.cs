@@ -51,7 +51,7 @@ namespace WasabiGameFramework.GameStates {
         }
 
         private bool hasBeenInitialized;
-        private bool updateOrderDity;
+        private bool updateOrderDirty;
         private bool drawOrderDirty;
 
         private bool pausedForGuide;
@@ -121,14 +121,14 @@ namespace WasabiGameFramework.GameStates {
             }
             // A new child lands at the end of the list, so the next Update or Draw must re-sort
             // before use.
-            this.updateOrderDity = true;
+            this.updateOrderDirty = true;
             if (e.GameComponent is DrawableGameComponent) {
                 this.drawOrderDirty = true;
             }
         }
 
         private void GameComponent_UpdateOrderChanged(object sender, EventArgs e) {
-            this.updateOrderDity = true;
+            this.updateOrderDirty = true;
         }
 
         private void GameComponent_DrawOrderChanged(object sender, EventArgs e) {
@@ -158,8 +158,7 @@ namespace WasabiGameFramework.GameStates {
 
             // Children are initialized only after the services above are resolved, so they can
             // read them from this screen.
-            foreach (IGameComponent c in components) {
-                GameComponent component = (GameComponent)c;
+            foreach (IGameComponent component in components) {
                 component.Initialize();
             }
             // Set last so children added during the loop above are not initialized twice.
@@ -173,9 +172,9 @@ namespace WasabiGameFramework.GameStates {
             this.activeClock += (float)gameTime.ElapsedGameTime.TotalSeconds;
 
             // Sorting lazily means many order changes in one frame cost a single sort.
-            if (this.updateOrderDity) {
+            if (this.updateOrderDirty) {
                 this.updateableComponents.Sort(new UpdateOrderComparer());
-                this.updateOrderDity = false;
+                this.updateOrderDirty = false;
             }
             // The list is enumerated directly, so a child that adds or removes components during
             // Update throws an InvalidOperationException.
