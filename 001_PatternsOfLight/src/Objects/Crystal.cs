@@ -4,6 +4,7 @@ using Microsoft.Xna.Framework.Graphics;
 using PatternsOfLight.Services;
 using PatternsOfLight.Utilities;
 using PatternsOfLight.Definitions;
+using PatternsOfLight.States;
 
 namespace PatternsOfLight.Objects
 {
@@ -157,7 +158,7 @@ namespace PatternsOfLight.Objects
             lightPosition.X = (float)Math.Cos(Theta + orbit) * (Distance + offset);
             lightPosition.Y = (float)Math.Sin(Theta + orbit) * (Distance + offset);
             spriteBatch.Draw(GlowTexture,
-                                new Rectangle((int)(ScreenCenter.X + lightPosition.X), (int)(ScreenCenter.Y + lightPosition.Y), 100, 100),
+                                new Rectangle((int)(ScreenCenter.X + lightPosition.X), (int)(ScreenCenter.Y + lightPosition.Y), PlayingState.CrystalSize, PlayingState.CrystalSize),
                                 null,
                                 tint,
                                 rotation, new Vector2(GlowTexture.Width/2.0f, GlowTexture.Height/2.0f),
@@ -191,7 +192,7 @@ namespace PatternsOfLight.Objects
 
             }
             spriteBatch.Draw(BaseTexture,
-                                new Rectangle((int)(ScreenCenter.X + lightPosition.X), (int)(ScreenCenter.Y + lightPosition.Y), 100, 100),
+                                new Rectangle((int)(ScreenCenter.X + lightPosition.X), (int)(ScreenCenter.Y + lightPosition.Y), PlayingState.CrystalSize, PlayingState.CrystalSize),
                                 null,
                                 Color.White,
                                 rotation, new Vector2(GlowTexture.Width / 2.0f, GlowTexture.Height / 2.0f),

@@ -446,19 +446,19 @@ namespace PatternsOfLight.States
                 if (captureGoal == 69) { captureGoal++; }
 
                 // Set the radius pulse.
-                radiusPulseScale = ((level - 10f) / (CrystalSize - 10f)) * 90f;
+                radiusPulseScale = ((level - 10f) / (100f - 10f)) * 90f;
 
                 // Set the radius pulse frequency.
-                radiusFrequencyScale = Math.Max(((level - 10f) / (CrystalSize - 10f)) * 4f, 1f/4f);
+                radiusFrequencyScale = Math.Max(((level - 10f) / (100f - 10f)) * 4f, 1f/4f);
 
                 // Figure out how long it takes between consecutive pulses.
-                timeBetweenPulses = MinImplodeTime + ((95 - level) / 95f) * 2.2f;
+                timeBetweenPulses = 0.3f + ((95 - level) / 95f) * 2.2f;
 
                 // How long do pulses last?
                 pulseDuration = (float)(Math.Pow(0.8, (level / 30)) - (0.475 * (level / 375)) + Math.Pow(0.1, (level / 6)) - 1.2 / ((level + 1) * 1.2));
 
                 // Do not allow extremely short pulse durations.
-                pulseDuration = (float)Math.Max(pulseDuration, 0.15f);
+                pulseDuration = Math.Max(pulseDuration, 0.15f);
 
                 // Figure out how much allotted time the tester gets.
                 baseLevelTime = (float)(4 + (captureGoal * timeBetweenPulses) * 0.725 + 10 * Math.Max((6 - level) / 5, 0));
@@ -470,7 +470,7 @@ namespace PatternsOfLight.States
                 missTimeCost = (float)(1 + (0.05 * (Math.Pow(level, 1.06))) - Math.Max(level - 80, 0) * 0.28);
 
                 // Calculate the time award for a successful attempt.
-                captureTimeReward = (float)Math.Max((1.2 * (1 - level / (float)CrystalSize)) * missTimeCost, 1);
+                captureTimeReward = (float)Math.Max((1.2 * (1 - level / 100f)) * missTimeCost, 1);
 
                 // Expert mode uses harder settings.
                 if (expertMode) {
@@ -487,10 +487,10 @@ namespace PatternsOfLight.States
                     pulseDuration = 1f - (Math.Max((50 - level), 0) / 50f) * 0.8f;
 
                     // Set the radius pulse.
-                    radiusPulseScale = ((level - 10f) / (CrystalSize - 10f)) * 90f;
+                    radiusPulseScale = ((level - 10f) / (100f - 10f)) * 90f;
 
                     // Set the radius pulse frequency.
-                    radiusFrequencyScale = Math.Max(((level - 10f) / (CrystalSize - 10f)) * 4f, 1f / 4f);
+                    radiusFrequencyScale = Math.Max(((level - 10f) / (100f - 10f)) * 4f, 1f / 4f);
 
                     // Doubled-and-a-half swing; level 50 gives 40 * 2.5 = 100, which the clamp
                     // below brings down to 90.
@@ -509,8 +509,8 @@ namespace PatternsOfLight.States
 
                 // Both modes end here, so the normal-mode negative values below level 10 and the
                 // expert values above 90 are bounded in one place.
-                radiusPulseScale = (float)Math.Min(radiusPulseScale, 90f);
-                radiusPulseScale = (float)Math.Max(radiusPulseScale, 0f);
+                radiusPulseScale = Math.Min(radiusPulseScale, 90f);
+                radiusPulseScale = Math.Max(radiusPulseScale, 0f);
 
                 // Starting from level 1 clears the story flags and diagram history. Checkpoints
                 // restore these values before calling this method, so for any later level they
@@ -537,7 +537,7 @@ namespace PatternsOfLight.States
                 commonPhaseCurve.Keys.Add(new CurveKey(30, 0.1f));
                 commonPhaseCurve.Keys.Add(new CurveKey(50, 0.6f));
                 commonPhaseCurve.Keys.Add(new CurveKey(75, 0.75f));
-                commonPhaseCurve.Keys.Add(new CurveKey(CrystalSize, 1));
+                commonPhaseCurve.Keys.Add(new CurveKey(100, 1));
 
                 // Firstly, we create a very general curve for determining orbit/rotation behavior under normal conditions.
                 Curve zigZagPhaseCurve = new Curve();
@@ -549,7 +549,7 @@ namespace PatternsOfLight.States
                 zigZagPhaseCurve.Keys.Add(new CurveKey(30, 0.1f));
                 zigZagPhaseCurve.Keys.Add(new CurveKey(50, 0.3f));
                 zigZagPhaseCurve.Keys.Add(new CurveKey(75, 0.75f));
-                zigZagPhaseCurve.Keys.Add(new CurveKey(CrystalSize, 1));
+                zigZagPhaseCurve.Keys.Add(new CurveKey(100, 1));
 
                 // Then we create a color curve for both normal and expert modes.
                 ColorCurve colorGlowCurveNormal = new ColorCurve();
@@ -560,7 +560,7 @@ namespace PatternsOfLight.States
                 colorGlowCurveNormal.AddKey(35, Color.Black);
                 colorGlowCurveNormal.AddKey(55, Color.DarkViolet);
                 colorGlowCurveNormal.AddKey(70, Color.DarkRed);
-                colorGlowCurveNormal.AddKey(CrystalSize, Color.OrangeRed);
+                colorGlowCurveNormal.AddKey(100, Color.OrangeRed);
 
                 ColorCurve colorGlowCurveExpert = new ColorCurve();
                 colorGlowCurveExpert.AddKey(0, Color.Black);
@@ -570,14 +570,14 @@ namespace PatternsOfLight.States
                 colorGlowCurveExpert.AddKey(35, Color.DarkSlateGray);
                 colorGlowCurveExpert.AddKey(55, Color.DarkOrange);
                 colorGlowCurveExpert.AddKey(70, Color.DarkRed);
-                colorGlowCurveExpert.AddKey(CrystalSize, Color.OrangeRed);
+                colorGlowCurveExpert.AddKey(100, Color.OrangeRed);
 
                 pulseClock = 0f; // This measures time between pulses in seconds.
                 captures = 0; // This tracks the number of successful captures.
 
                 // Make the secondary crystal orbit.
-                orbitScale = 2f * Math.Max((level - 25f) / (CrystalSize - 25f), 0f);
-                orbitFrequencyScale = 1f * Math.Max((level - 25f) / (CrystalSize - 25f), 0f);
+                orbitScale = 2f * Math.Max((level - 25f) / (100f - 25f), 0f);
+                orbitFrequencyScale = 1f * Math.Max((level - 25f) / (100f - 25f), 0f);
 
                 // Set the rotation frequency and scale.
                 rotationFrequencyScale = commonPhaseCurve.Evaluate(level);
@@ -601,12 +601,12 @@ namespace PatternsOfLight.States
 
                     // Next(0, 100) yields 0..99, so each flag is set with a 49 in 100 chance per
                     // level.
-                    if (random.Next(0, CrystalSize) > 50) {
+                    if (random.Next(0, 100) > 50) {
                         alternateOrbits = true;
                     } else {
                         alternateOrbits = false;
                     }
-                    if (random.Next(0, CrystalSize) > 50) {
+                    if (random.Next(0, 100) > 50) {
                         alternateRotations = true;
                     } else {
                         alternateRotations = false;
@@ -622,7 +622,7 @@ namespace PatternsOfLight.States
                     missTimeCost *= 0.8f;
 
                     // Calculate the time award for a successful attempt.
-                    captureTimeReward = (float)Math.Max((1.2 * (1 - expertLevel / (float)100)) * missTimeCost, 1);
+                    captureTimeReward = (float)Math.Max((1.2 * (1 - expertLevel / 100f)) * missTimeCost, 1);
 
                     pulseClock = 0f; // This measures time between pulses in seconds.
                     captures = 0; // This tracks the number of successful captures.
@@ -750,9 +750,9 @@ namespace PatternsOfLight.States
                 AudioBridge.PlayCue("Level Up");
                 SetActivePlayerPresence(GamerPresenceMode.Level, level);
 
-                // Levels are numbered 1..100, reusing CrystalSize (100) as the level count.
-                // Passing 100 goes to the end screen instead of a crossfade.
-                if (level > CrystalSize) {
+                // Levels are numbered 1..100. Passing 100 goes to the end screen instead of a
+                // crossfade.
+                if (level > 100) {
                     // The last level is done.
                     logoState = LogoState.EndgameFadingIn;
                     logoClock = 0f;
@@ -1752,24 +1752,21 @@ namespace PatternsOfLight.States
                 }
 
                 spriteBatch.Draw(startButtonTexture, new Vector2(Game.GraphicsDevice.Viewport.TitleSafeArea.Right - startButtonTexture.Width, Game.GraphicsDevice.Viewport.TitleSafeArea.Bottom - startButtonTexture.Height - offset), color);
-                String startString = startText;
-                Vector2 startMeasurement = mediumFont.MeasureString(startString);
-                spriteBatch.DrawString(mediumFont, startString, new Vector2(Game.GraphicsDevice.Viewport.TitleSafeArea.Right - startButtonTexture.Width - startMeasurement.X - 10, Game.GraphicsDevice.Viewport.TitleSafeArea.Bottom - 27 - startMeasurement.Y / 2f - offset), color);
+                Vector2 startMeasurement = mediumFont.MeasureString(startText);
+                spriteBatch.DrawString(mediumFont, startText, new Vector2(Game.GraphicsDevice.Viewport.TitleSafeArea.Right - startButtonTexture.Width - startMeasurement.X - 10, Game.GraphicsDevice.Viewport.TitleSafeArea.Bottom - 27 - startMeasurement.Y / 2f - offset), color);
 
                 // Render Back in the bottom left:
                 spriteBatch.Draw(backButtonTexture, new Vector2(Game.GraphicsDevice.Viewport.TitleSafeArea.Left, Game.GraphicsDevice.Viewport.TitleSafeArea.Bottom - backButtonTexture.Height - offset), color);
-                String backString = backText;
-                Vector2 backMeasurement = mediumFont.MeasureString(backString);
-                spriteBatch.DrawString(mediumFont, backString, new Vector2(Game.GraphicsDevice.Viewport.TitleSafeArea.Left + backButtonTexture.Width + 10, Game.GraphicsDevice.Viewport.TitleSafeArea.Bottom - 27 - backMeasurement.Y / 2f - offset), color);
+                Vector2 backMeasurement = mediumFont.MeasureString(backText);
+                spriteBatch.DrawString(mediumFont, backText, new Vector2(Game.GraphicsDevice.Viewport.TitleSafeArea.Left + backButtonTexture.Width + 10, Game.GraphicsDevice.Viewport.TitleSafeArea.Bottom - 27 - backMeasurement.Y / 2f - offset), color);
 
                 if (yText != null) {
 
                     // Create the Y start text:
-                    String yString = yText;
-                    Vector2 yMeasurement = smallFont.MeasureString(yString);
+                    Vector2 yMeasurement = smallFont.MeasureString(yText);
                     // The Y icon is drawn at half scale, centred on its origin.
                     spriteBatch.Draw(yButtonTexture, new Vector2(Game.GraphicsDevice.Viewport.TitleSafeArea.Right - startButtonTexture.Width + (yButtonTexture.Width / 4f) + 2, Game.GraphicsDevice.Viewport.TitleSafeArea.Bottom - yButtonTexture.Height * 0.5f), null, color, 0f, new Vector2(yButtonTexture.Width / 2f, yButtonTexture.Height / 2f), 0.5f, SpriteEffects.None, 1f);
-                    spriteBatch.DrawString(smallFont, yString, new Vector2(Game.GraphicsDevice.Viewport.TitleSafeArea.Right - startButtonTexture.Width - yMeasurement.X - 10, Game.GraphicsDevice.Viewport.TitleSafeArea.Bottom - 22 - yMeasurement.Y / 2f - yMeasurement.Y / 2), new Color(color.ToVector4() * 0.6f));
+                    spriteBatch.DrawString(smallFont, yText, new Vector2(Game.GraphicsDevice.Viewport.TitleSafeArea.Right - startButtonTexture.Width - yMeasurement.X - 10, Game.GraphicsDevice.Viewport.TitleSafeArea.Bottom - 22 - yMeasurement.Y / 2f - yMeasurement.Y / 2), new Color(color.ToVector4() * 0.6f));
 
                 }
 
